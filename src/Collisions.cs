@@ -18,7 +18,7 @@ public class Collisions : MonoBehaviour {
     void Start()
     {
         // Bounce volume is multiplied by this, so a stored 0 mutes bounces.
-        currSound = PlayerPrefs.GetInt("sounds"); 
+        currSound = PlayerPrefs.GetFloat("sounds"); 
     }
 
     void OnTriggerEnter2D(Collider2D collision) {
@@ -60,7 +60,7 @@ public class Collisions : MonoBehaviour {
         if (collision.gameObject.name.Substring(0,2) == "Cr")
         {
             collision.gameObject.SetActive(false);
-            cristales.Add(collision.gameObject);
+            gameSys.cristales.Add(collision.gameObject);
         }
         // Volume scales with speed. At speed 25 with sounds set to 1, volume is 0.5.
         boingSound.volume = currvel.velocity.magnitude * 0.02f * currSound;

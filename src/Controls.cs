@@ -21,6 +21,8 @@ public class Controls : MonoBehaviour,IBeginDragHandler, IDragHandler, IEndDragH
 	public void OnBeginDrag(PointerEventData data){
 		if (!hasShotBall) {
 			dragTime = 0;
+			StopAllCoroutines ();
+			StartCoroutine (CountDragTime ());
 			deltaValue = new Vector2 (0, 0);
 			draggedWhileReset = false;
 

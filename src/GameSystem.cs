@@ -210,7 +210,7 @@ if (!hasHitEnd)
                     winSound.Play();
                     PlayerPrefs.SetInt("ch" + GlobalData.instance.GetCurrentStage() + GlobalData.instance.challengeNumber, 1);
                     PlayerPrefs.SetInt("ChStage" + GlobalData.instance.GetCurrentStage(), PlayerPrefs.GetInt("ChStage" + GlobalData.instance.GetCurrentStage()) + 1);
-                    if (PlayerPrefs.GetInt("ch" + (GlobalData.instance.challengeNumber+1)) == 1)
+                    if (PlayerPrefs.GetInt("ch" + GlobalData.instance.GetCurrentStage() + (GlobalData.instance.challengeNumber+1)) == 1)
                     {
                         challengeNextButton.SetActive(false);
                         // With the next button hidden, the home button is moved to the centre.
@@ -351,6 +351,7 @@ if (!hasHitEnd)
         if (!GlobalData.instance.isChallenge)
         {
             StartCoroutine(CoinsCheking());
+            StartCoroutine(FreeLiveVideo());
         }
         hasHitEnd = false;
         SetupSounds();
