@@ -109,11 +109,11 @@ public static class Host
     {
         GameObject zone = game.controlerPos.gameObject;
         Vector2 at = game.controlerPos.position;
+        Vector2 step = by / steps;
         ExecuteEvents.Execute<IBeginDragHandler>(zone, h => h.OnBeginDrag(new PointerEventData { position = at }));
         for (int i = 0; i < steps; i++)
         {
             Engine.Frame();
-            Vector2 step = by / steps;
             at += step;
             ExecuteEvents.Execute<IDragHandler>(zone, h => h.OnDrag(new PointerEventData { position = at, delta = step }));
         }

@@ -245,11 +245,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -270,11 +266,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         readonly IEnumerator routine;
@@ -306,7 +298,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -316,7 +308,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
@@ -459,7 +451,7 @@ namespace UnityEngine
         public Vector2 anchoredPosition;
     }
 
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         public static Camera main
         {
@@ -484,7 +476,7 @@ namespace UnityEngine
         }
     }
 
-    public class Collider2D : Behaviour
+    public class Collider2D : Component
     {
         public bool isTrigger;
     }
@@ -503,7 +495,7 @@ namespace UnityEngine
         public GameObject gameObject { get; }
     }
 
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         float currentVolume = 1;
 
@@ -526,7 +518,7 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour
+    public class Animation : Component
     {
         string playing;
 
@@ -822,18 +814,18 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
-    public class Text : Behaviour
+    public class Text : Component
     {
         public string text = "";
     }
 
-    public class Image : Behaviour
+    public class Image : Component
     {
         public Sprite sprite;
         public bool raycastTarget = true;
     }
 
-    public class Button : Behaviour, ISubmitHandler
+    public class Button : Component, ISubmitHandler
     {
         public bool interactable = true;
         public Events.UnityEvent onClick = new Events.UnityEvent();
@@ -847,12 +839,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Behaviour
+    public class Slider : Component
     {
         public float value;
     }
 
-    public class Scrollbar : Behaviour
+    public class Scrollbar : Component
     {
         public float size;
     }
@@ -908,18 +900,17 @@ namespace UnityEngine.EventSystems
     {
         /// <summary>Sends an event to each of the object's handlers. It reaches the object only while
         /// its Image, where it has one, is a raycast target.</summary>
-        public static bool Execute<T>(GameObject target, Action<T> handler) where T : IEventSystemHandler
+        public static void Execute<T>(GameObject target, Action<T> handler) where T : IEventSystemHandler
         {
             UI.Image image = target.GetComponent<UI.Image>();
             if (image != null && !image.raycastTarget)
             {
-                return false;
+                return;
             }
             foreach (T h in target.components.OfType<T>().ToArray())
             {
                 handler(h);
             }
-            return true;
         }
     }
 }
