@@ -72,8 +72,16 @@ public static class Host
                 method.Invoke(game, w.Length > 2 ? new[] { System.Convert.ChangeType(w[2], method.GetParameters()[0].ParameterType) } : null);
                 break;
             case "slide":
-                (w[1] == "music" ? game.musicSlider : game.soundsSlider).value = F(2);
-                typeof(GameSystem).GetMethod(w[1] == "music" ? "MusicSlider" : "SoundsSlider").Invoke(game, null);
+                if (w[1] == "music")
+                {
+                    game.musicSlider.value = F(2);
+                    game.MusicSlider();
+                }
+                else
+                {
+                    game.soundsSlider.value = F(2);
+                    game.SoundsSlider();
+                }
                 break;
             case "mouse":
                 Input.mousePosition = new Vector3(F(1), F(2), 0);

@@ -335,7 +335,7 @@ namespace UnityEngine
         {
             frame++;
             SceneManager.LoadPending();
-            MonoBehaviour[] behaviours = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToArray();
+            MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 if (started.Add(behaviour) && !behaviour.destroyed)
@@ -345,7 +345,7 @@ namespace UnityEngine
             }
             Each(behaviours, "Update");
             Resume(false);
-            foreach (Rigidbody2D body in objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Rigidbody2D>()).Where(b => b != null))
+            foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())
             {
                 // A body at rest stays where it was placed until something moves it.
                 if (body.velocity.sqrMagnitude > 0)
@@ -454,7 +454,7 @@ namespace UnityEngine
     {
         public static Camera main
         {
-            get { return Engine.objects.Where(o => o.activeInHierarchy && o.tag == "MainCamera").Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null); }
+            get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera"); }
         }
 
         /// <summary>One screen pixel is one world unit.</summary>
