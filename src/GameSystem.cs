@@ -46,6 +46,7 @@ public class GameSystem : MonoBehaviour {
     public Controls controlScript;
     public GameObject playerPrefab;
     public GameObject endPrefab;
+    GameObject levelEnd;
     public GameObject camara;
     public GameObject levelTextOneToFive;
     public GameObject tutorialFinger;
@@ -126,8 +127,6 @@ public class GameSystem : MonoBehaviour {
 
                 if (!starterPlayer)
                 {
-                    FirebaseAnalytics.LogEvent("Level_Retry", new Parameter("Level", (int)((currentLevel+ (GlobalData.instance.GetCurrentStage() * 20)))));
-
                     if (PlayerPrefs.GetInt("Best") < 5)
                     {
                         skillButton.SetActive(false);
@@ -208,8 +207,9 @@ if (!hasHitEnd)
                     challengeNumberText.text = ((currentLevel + 1)).ToString();
                     Debug.Log("HEREEEE");
                     winSound.Play();
+                    if (PlayerPrefs.GetInt("ch" + GlobalData.instance.GetCurrentStage() + GlobalData.instance.challengeNumber) == 0)
+                        PlayerPrefs.SetInt("ChStage" + GlobalData.instance.GetCurrentStage(), PlayerPrefs.GetInt("ChStage" + GlobalData.instance.GetCurrentStage()) + 1);
                     PlayerPrefs.SetInt("ch" + GlobalData.instance.GetCurrentStage() + GlobalData.instance.challengeNumber, 1);
-                    PlayerPrefs.SetInt("ChStage" + GlobalData.instance.GetCurrentStage(), PlayerPrefs.GetInt("ChStage" + GlobalData.instance.GetCurrentStage()) + 1);
                     if (PlayerPrefs.GetInt("ch" + GlobalData.instance.GetCurrentStage() + (GlobalData.instance.challengeNumber+1)) == 1)
                     {
                         challengeNextButton.SetActive(false);
@@ -293,7 +293,7 @@ if (!hasHitEnd)
                 lives = 5;
                 lifesContent.gameObject.SetActive(false);
                 levelTextOneToFive.transform.parent.gameObject.SetActive(true);
-                levelTextOneToFive.GetComponent<Text>().text = "Level " + currentLevel.ToString() + "/5";
+                levelTextOneToFive.GetComponent<Text>().text = "Level " + (currentLevel + 1).ToString() + "/5";
                 skillButton.SetActive(false);
 
             }
@@ -439,7 +439,7 @@ if (!hasHitEnd)
             lifesContent.GetChild(0).gameObject.SetActive(true);
             lifesContent.GetChild(0).gameObject.GetComponent<Animation>().Play("ReviveLifeAnim");
             continueWindow.SetActive(false);
-            PlayerPrefs.SetInt("Coins", totalCoins);
+            PlayerPrefs.SetInt("Coins", PlayerPrefs.GetInt("Coins") - continueCost);
         }
         else
         {
@@ -507,6 +507,7 @@ if (!hasHitEnd)
         InstantiatePlayer();
 
         var end = Instantiate(endPrefab);
+        levelEnd = end;
         end.transform.position = lm.levels[currentLevel].end;
         end.transform.eulerAngles = new Vector3(0, 0, lm.levels[currentLevel].endRotate);
 
@@ -609,7 +610,7 @@ if (!hasHitEnd)
 
     public void ParticleEnd()
     {
-        GameObject end = endPrefab;
+        GameObject end = levelEnd;
         end.transform.GetChild(5).GetComponent<ParticleSystem>().Play();
         Debug.Log("enddddddd");
     }

@@ -80,7 +80,7 @@ public class GameTests
     [Fact]
     public void ATutorialRunHasFiveLivesNoHeartsOrSkillAndGoesHomeOutOfLives()
     {
-        Assert.Equal("Level 1 | Level 0/5 | Combo X0 | coins 0 | tutorialFinger | ball (0.0, 0.0)", Run("play"));
+        Assert.Equal("Level 1 | Level 1/5 | Combo X0 | coins 0 | tutorialFinger | ball (0.0, 0.0)", Run("play"));
         Assert.DoesNotContain("tutorialFinger", Run("pref Best 2", "press RetryButton"));
         PlayerPrefs.SetInt("Best", 5);
         Run("press LevelCompleted");
@@ -141,6 +141,7 @@ public class GameTests
         Run("pref Best 10", "play", "wait 3", "press LevelCompleted", "wait 3");
         Assert.Contains("continueWindow | OneLifeOffer | Continue..9 for 100", Miss(5));
         Run("press ContinueWindowSelectCoins");
+        Assert.Equal(55, PlayerPrefs.GetInt("Coins"));
         Assert.Equal(1, GameSystem.lives);
         Assert.False(Game.continueWindow.activeSelf);
         Assert.Contains("Continue..9 for 200", Miss(1));
@@ -376,7 +377,7 @@ public class GameTests
     public void ParticleEndPlaysTheEndsParticles()
     {
         Run("pref Best 10", "play", "press ParticleEnd");
-        Assert.True(Game.endPrefab.transform.GetChild(5).GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(GameObject.Find("Finish").transform.parent.GetChild(5).GetComponent<ParticleSystem>().isPlaying);
     }
 
     [Fact]
