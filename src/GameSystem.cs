@@ -433,13 +433,13 @@ if (!hasHitEnd)
         if (startingCoins >= continueCost)
         {
             FirebaseAnalytics.LogEvent("Level_Continued", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
-            totalCoins -= continueCost;
+            totalCoins = PlayerPrefs.GetInt("Coins") - continueCost;
             startingCoins -= continueCost;
             lives = 1;
             lifesContent.GetChild(0).gameObject.SetActive(true);
             lifesContent.GetChild(0).gameObject.GetComponent<Animation>().Play("ReviveLifeAnim");
             continueWindow.SetActive(false);
-            PlayerPrefs.SetInt("Coins", PlayerPrefs.GetInt("Coins") - continueCost);
+            PlayerPrefs.SetInt("Coins", totalCoins);
         }
         else
         {
