@@ -123,7 +123,7 @@ public class GameSystem : MonoBehaviour {
 
                 // The analytics level is the global index, stage × 20 + level, so stage 2 level 3
                 // logs 43.
-                FirebaseAnalytics.LogEvent("Level_Retry", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+                FirebaseAnalytics.LogEvent("Level_Retry", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
 
                 if (!starterPlayer)
                 {
@@ -204,7 +204,7 @@ if (!hasHitEnd)
                 {
                     challengeCompleted.SetActive(true);
                     StartCoroutine(GiveChallengeCoins());
-                    challengeNumberText.text = ((currentLevel + 1)).ToString();
+                    challengeNumberText.text = (currentLevel + 1).ToString();
                     Debug.Log("HEREEEE");
                     winSound.Play();
                     if (PlayerPrefs.GetInt("ch" + GlobalData.instance.GetCurrentStage() + GlobalData.instance.challengeNumber) == 0)
@@ -247,7 +247,7 @@ if (!hasHitEnd)
             // The challenge number is used directly as the index into lm.levels.
             currentLevel = GlobalData.instance.GetChallengeNumber();
             isFirstTime = false;
-            levelTextMesh.text = "Challenge " + ((currentLevel + 1));
+            levelTextMesh.text = "Challenge " + (currentLevel + 1);
         }
         else
         {
@@ -341,7 +341,7 @@ if (!hasHitEnd)
             if (lastLevelPlayed != currentLevel)
             {
                 lastLevelPlayed = currentLevel;
-                FirebaseAnalytics.LogEvent("Level_Started", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+                FirebaseAnalytics.LogEvent("Level_Started", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
             }
 
         }
@@ -432,7 +432,7 @@ if (!hasHitEnd)
         // totalCoins so repeated continues see the reduced balance.
         if (startingCoins >= continueCost)
         {
-            FirebaseAnalytics.LogEvent("Level_Continued", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+            FirebaseAnalytics.LogEvent("Level_Continued", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
             totalCoins = PlayerPrefs.GetInt("Coins") - continueCost;
             startingCoins -= continueCost;
             lives = 1;
@@ -464,7 +464,7 @@ if (!hasHitEnd)
         // This guard ignores repeat taps while the next scene is loading.
         if (!levelDoneClicked)
         {
-            FirebaseAnalytics.LogEvent("Level_Done", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+            FirebaseAnalytics.LogEvent("Level_Done", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
 
             // Checked before the increment, so the interstitial shows after finishing level index
             // 7 and index 14.
@@ -479,7 +479,7 @@ if (!hasHitEnd)
             // on stage 1 stores 26.
             if (currentLevel + (GlobalData.instance.GetCurrentStage() * 20) > PlayerPrefs.GetInt("Best"))
             {
-                PlayerPrefs.SetInt("Best", (currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
+                PlayerPrefs.SetInt("Best", currentLevel + (GlobalData.instance.GetCurrentStage() * 20));
             }
 
             // A stage has 20 levels (0–19). After the last one the game returns to the home scene,
@@ -691,7 +691,7 @@ if (!hasHitEnd)
 
     public void GameOverScreen()
     {
-        FirebaseAnalytics.LogEvent("Level_Failed", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+        FirebaseAnalytics.LogEvent("Level_Failed", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
 
         // Null-checked because this screen can be opened without a countdown having started.
         if (continueTimerCo != null)
@@ -801,7 +801,7 @@ if (!hasHitEnd)
     IEnumerator GiveChallengeCoins()
     {
         int coinsToGive = GlobalData.instance.GetChallengeReward();
-        PlayerPrefs.SetInt("Coins", (PlayerPrefs.GetInt("Coins") + coinsToGive));
+        PlayerPrefs.SetInt("Coins", PlayerPrefs.GetInt("Coins") + coinsToGive);
         GlobalData.instance.sesionCoins = GlobalData.instance.sesionCoins + coinsToGive;
         yield return new WaitForSeconds(1f);
         coinsTextChallengeEnd.GetComponent<Animation>().Play();
@@ -1062,7 +1062,7 @@ if (!hasHitEnd)
         if (quitOrRestart)
         {
             LoadScene(0);
-            FirebaseAnalytics.LogEvent("Level_Exit", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+            FirebaseAnalytics.LogEvent("Level_Exit", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
 
             if (PlayerPrefs.GetInt("TutorialPhase") == 2)
             {
@@ -1072,7 +1072,7 @@ if (!hasHitEnd)
         else
         {
             LoadScene(SceneManager.GetActiveScene().buildIndex);
-            FirebaseAnalytics.LogEvent("Level_Restart", new Parameter("Level", (int)((currentLevel + (GlobalData.instance.GetCurrentStage() * 20)))));
+            FirebaseAnalytics.LogEvent("Level_Restart", new Parameter("Level", currentLevel + (GlobalData.instance.GetCurrentStage() * 20)));
         }
     }
 
