@@ -394,10 +394,9 @@ if (!hasHitEnd)
 
         //Cristales
 
-        int temp = cristales.Count;
         // Every crystal listed in cristales is turned back on, and the list is cleared for the
         // next shot.
-        for (int j = 0; j < temp; j++)
+        for (int j = 0; j < cristales.Count; j++)
         {
             cristales[j].SetActive(true);
         }
@@ -610,12 +609,11 @@ if (!hasHitEnd)
 
     public void ParticleEnd()
     {
-        GameObject end = levelEnd;
-        end.transform.GetChild(5).GetComponent<ParticleSystem>().Play();
+        levelEnd.transform.GetChild(5).GetComponent<ParticleSystem>().Play();
         Debug.Log("enddddddd");
     }
 
-    UnityEngine.UI.Image GetLevelImage(int lvl)
+    Image GetLevelImage(int lvl)
     {
         return levelsParent.GetChild(lvl).GetChild(0).GetComponent<Image>();
     }
