@@ -23,7 +23,7 @@ public class Controls : MonoBehaviour,IBeginDragHandler, IDragHandler, IEndDragH
 			dragTime = 0;
 			StopAllCoroutines ();
 			StartCoroutine (CountDragTime ());
-			deltaValue = new Vector2 (0, 0);
+			deltaValue = Vector2.zero;
 			draggedWhileReset = false;
 
 			SetupBallDrag ();
@@ -34,8 +34,8 @@ public class Controls : MonoBehaviour,IBeginDragHandler, IDragHandler, IEndDragH
 
 	public void OnDrag(PointerEventData data){
 		if (!hasShotBall) {
-			Vector2 startDrag = (Vector2)Camera.main.ScreenToWorldPoint (data.position - data.delta);
-			Vector2 endDrag = (Vector2)Camera.main.ScreenToWorldPoint (data.position);
+			Vector2 startDrag = Camera.main.ScreenToWorldPoint (data.position - data.delta);
+			Vector2 endDrag = Camera.main.ScreenToWorldPoint (data.position);
 
 			// Each drag event adds a 0.025 upward bias to the step.
 			Vector2 deltaDrag = new Vector2 (endDrag.x, endDrag.y + 0.025f) - startDrag;
@@ -59,7 +59,7 @@ public class Controls : MonoBehaviour,IBeginDragHandler, IDragHandler, IEndDragH
 				// launched.
 				if (deltaValue.magnitude > 2000) {
 					gameSys.LaunchBall (deltaValue, dragTime);
-					deltaValue = new Vector2 (0, 0);
+					deltaValue = Vector2.zero;
 					hasShotBall = true;
 					DragEnded (true);
 				} else {
@@ -93,18 +93,18 @@ public class Controls : MonoBehaviour,IBeginDragHandler, IDragHandler, IEndDragH
 
 	void SetupBallDrag(){
 		ballDrag.transform.position = transform.position;
-		ballDrag.transform.localScale = new Vector3 (0, 0, 0);
+		ballDrag.transform.localScale = Vector3.zero;
 		ballFx.transform.localScale = new Vector3 (0.12f, 1, 1);
 
 	}
-	void DraggingBallDrag(Vector2 df){
-		float distancia = Vector2.Distance ((Vector2)transform.position, df);
+	void DraggingBallDrag(Vector2 aimPoint){
+		float distancia = Vector2.Distance (transform.position, aimPoint);
 
 		// The z scale equals the distance, so after LookAt the aim stretches exactly to the aim
 		// point.
 		ballDrag.transform.localScale = new Vector3 (2, 2, distancia);
 
-		ballDrag.transform.LookAt (df);
+		ballDrag.transform.LookAt (aimPoint);
 	}
 
 	void DragEnded(bool shot){
