@@ -1036,12 +1036,12 @@ if (!hasHitEnd)
         PlayerPrefs.SetFloat("sounds", soundsSlider.value);
     }
 
-    public void OpenConfirmWindow(bool qOr)
+    public void OpenConfirmWindow(bool quit)
     {
         //QUIT -> TRUE, RESTART -> FALSE
-        quitOrRestart = qOr;
+        quitOrRestart = quit;
 
-        if (qOr)
+        if (quit)
         {
             confirmationWindowText.text = "Quit";
             confirmationWindowDescr.text = "Are you sure you want to QUIT?";
